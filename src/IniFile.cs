@@ -30,8 +30,7 @@ namespace com.honeywell.usp.Fog.IniConfig
         {
             IniFile file = new IniFile(fullFileName, entropy);
             string text = file.Text();
-            string hashFile = fullFileName + ".hash";
-            if (File.Exists(hashFile) && File.ReadAllText(hashFile).Trim() != file.Hash(text))
+            if (File.Exists(file.HashFile) && File.ReadAllText(file.HashFile).Trim() != file.Hash(text))
             {
                 return null;
             }
@@ -152,24 +151,27 @@ namespace com.honeywell.usp.Fog.IniConfig
             return Seal(Text());
         }
 
+        private string HashFile => fullFileName + ".hash";
+
         private bool Save()
         {
-            StringBuilder text = new StringBuilder();
+            StringBuilder builder = new StringBuilder();
             foreach (KeyValuePair<string, List<KeyValuePair<string, string>>> section in sections)
             {
-                text.AppendLine("[" + section.Key + "]");
+                builder.AppendLine("[" + section.Key + "]");
                 foreach (KeyValuePair<string, string> pair in section.Value)
                 {
-                    text.AppendLine(pair.Key + "=" + pair.Value);
+                    builder.AppendLine(pair.Key + "=" + pair.Value);
                 }
             }
-            File.WriteAllText(fullFileName, text.ToString());
-            return Seal(text.ToString());
+            string text = builder.ToString();
+            File.WriteAllText(fullFileName, text);
+            return Seal(text);
         }
 
         private bool Seal(string text)
         {
-            File.WriteAllText(fullFileName + ".hash", Hash(text));
+            File.WriteAllText(HashFile, Hash(text));
             return true;
         }
 
